@@ -1,0 +1,317 @@
+#nullable disable
+
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using ImageViewer;
+
+internal class Module1
+{
+	[STAThread]
+	internal static int Main(string[] args)
+	{
+		Application.EnableVisualStyles();
+		Application.SetCompatibleTextRenderingDefault(false);
+		Application.Run(new formImageViewer(args));
+		return 0;
+	}
+
+	/// <summary>
+	/// Opens, or creates, Software\ndView under HKLM with write access, plus the optional subdir.
+	/// Opening for write needs rights to HKLM.
+	/// </summary>
+	internal static RegistryKey GetRegistry(string subdir)
+	{
+		Microsoft.Win32.RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software", true);
+		Microsoft.Win32.RegistryKey registryKey2 = registryKey.OpenSubKey("ndView", true);
+		Microsoft.Win32.RegistryKey result;
+		if (registryKey2 == null)
+		{
+			registryKey2 = registryKey.CreateSubKey("ndView");
+		}
+		if (subdir != null)
+		{
+			Microsoft.Win32.RegistryKey registryKey3 = registryKey2.OpenSubKey(subdir, true);
+			if (registryKey3 == null)
+			{
+				registryKey3 = registryKey2.CreateSubKey(subdir);
+			}
+			result = registryKey3;
+		}
+		else
+		{
+			result = registryKey2;
+		}
+		return result;
+	}
+
+	internal static void AddRecent(string subdir, string item, int maxitems)
+	{
+		// Always uses the "configurations" subkey; subdir is not used.
+		Microsoft.Win32.RegistryKey registry = Module1.GetRegistry("configurations");
+		string[] valueNames = registry.GetValueNames();
+		// Takes a snapshot of the old values before anything is overwritten. Entries are read in
+		// the order GetValueNames returns them, and at most maxitems are read.
+		string[] array = new string[valueNames.GetLength(0) - 1 + 1];
+		int num = 0;
+		if (0 < valueNames.GetLength(0))
+		{
+			while (num < maxitems)
+			{
+				array[num] = (string)registry.GetValue(valueNames[num].ToString());
+				num++;
+				if (num >= valueNames.GetLength(0))
+				{
+					break;
+				}
+			}
+		}
+		// The new item always goes into slot "0". The older entries are rewritten to "1", "2" and
+		// so on, skipping any equal to item, so nothing is duplicated. Slots beyond the new count
+		// are not removed.
+		registry.SetValue("0", item);
+		int num2 = 0;
+		int num3 = 1;
+		if (0 < array.GetLength(0))
+		{
+			while (num3 < maxitems)
+			{
+				if (array[num2] != item)
+				{
+					registry.SetValue(string.Format("{0}", num3), array[num2]);
+					num3++;
+				}
+				num2++;
+				if (num2 >= array.GetLength(0))
+				{
+					break;
+				}
+			}
+		}
+	}
+
+	internal static string GetXMLSetting(System.Xml.XPath.XPathNavigator nav, string path, string def)
+	{
+		System.Xml.XPath.XPathNodeIterator xPathNodeIterator = nav.Select(path);
+		switch (xPathNodeIterator.Count)
+		{
+		case 0:
+			return def;
+		case 1:
+			xPathNodeIterator.MoveNext();
+			return xPathNodeIterator.Current.Value;
+		}
+		// More than one match is treated as a configuration error rather than taking the first.
+		throw new Exception(string.Format("Multiple instances of '{0}' not expected", path));
+	}
+
+	internal static float GetXMLSetting(System.Xml.XPath.XPathNavigator nav, string path, float def)
+	{
+		return (float)Convert.ToDouble(Module1.GetXMLSetting(nav, path, string.Format("{0}", def)));
+	}
+
+	internal static int GetXMLSetting(System.Xml.XPath.XPathNavigator nav, string path, int def)
+	{
+		return (int)Convert.ToDouble(Module1.GetXMLSetting(nav, path, string.Format("{0}", def)));
+	}
+
+	internal static string GetSIText(double val, int precision)
+	{
+		string text2;
+		// Values below 1e-9 are still shown in n, with the default two decimals instead of
+		// precision.
+		if (val < 1.0 / Math.Pow(10, 9))
+		{
+			string text = string.Format("{0:F} n", val / (1.0 / Math.Pow(10, 9)));
+			text2 = text;
+		}
+		else if (val < 1.0 / Math.Pow(10, 6))
+		{
+			string text3 = string.Format("{0:F" + precision + "} n", val / (1.0 / Math.Pow(10, 9)));
+			text2 = text3;
+		}
+		else if (val < 1.0 / Math.Pow(10, 3))
+		{
+			string text4 = string.Format("{0:F" + precision + "} u", val / (1.0 / Math.Pow(10, 6)));
+			text2 = text4;
+		}
+		else if (val < Math.Pow(10, 0))
+		{
+			string text5 = string.Format("{0:F" + precision + "} m", val / (1.0 / Math.Pow(10, 3)));
+			text2 = text5;
+		}
+		else if (val < Math.Pow(10, 3))
+		{
+			string text6 = string.Format("{0:F" + precision + "} ", val);
+			text2 = text6;
+		}
+		else if (val < Math.Pow(10, 6))
+		{
+			string text7 = string.Format("{0:F" + precision + "} k", val / Math.Pow(10, 3));
+			text2 = text7;
+		}
+		else if (val < Math.Pow(10, 9))
+		{
+			string text8 = string.Format("{0:F" + precision + "} M", val / Math.Pow(10, 6));
+			text2 = text8;
+		}
+		else
+		{
+			string text9 = string.Format("{0:F" + precision + "} G", val / Math.Pow(10, 9));
+			text2 = text9;
+		}
+		string text10 = text2;
+		// Strips a trailing all-zero fraction: with precision 1, "2.0 u" becomes "2 u", while "2.5
+		// u" is kept. The check skips the last two characters, which are the space and the prefix
+		// letter.
+		if (text10.Substring(0, text10.Length - 2).EndsWith(".".PadRight(precision + 1, '0')))
+		{
+			text10 = text10.Substring(0, text10.Length - 3 - precision) + text10.Substring(text10.Length - 2);
+		}
+		return text10;
+	}
+
+	internal static void DrawScaleBar(Graphics graphics, ImageProperties properties)
+	{
+		Brush brush = new SolidBrush(Color.White);
+		Font font = new Font("Arial", 8f);
+		Brush brush2 = new SolidBrush(Color.White);
+		StringFormat stringFormat = new StringFormat();
+		stringFormat.Alignment = StringAlignment.Far;
+		stringFormat.LineAlignment = StringAlignment.Center;
+		double[] pixelZooms = properties.GetPixelZooms();
+		double num = 0.0;
+		int num2 = 0;
+		if (0 != pixelZooms.GetLength(0))
+		{
+			// Uses the first axis whose pixel size divided by its zoom is non-zero. num is then in
+			// nanometres per screen pixel, because the label divides by 1E+09 to get metres.
+			while (num == 0.0)
+			{
+				num = properties.m_pixelsize[num2] / pixelZooms[num2];
+				num2++;
+				if (num2 == pixelZooms.GetLength(0))
+				{
+					break;
+				}
+			}
+			if (num > 0.0)
+			{
+				float num3;
+				if (graphics.VisibleClipBounds.Width * 0.25 < 200.0)
+				{
+					num3 = (float)(graphics.VisibleClipBounds.Width * 0.25);
+				}
+				else
+				{
+					num3 = 200f;
+				}
+				double num4;
+				// Aims for a bar about a quarter of the view width, at most 200 pixels. The target
+				// length is never below 50 in num's units.
+				if ((double)num3 * num > 50.0)
+				{
+					float num5;
+					if (graphics.VisibleClipBounds.Width * 0.25 < 200.0)
+					{
+						num5 = (float)(graphics.VisibleClipBounds.Width * 0.25);
+					}
+					else
+					{
+						num5 = 200f;
+					}
+					num4 = num5 * num;
+				}
+				else
+				{
+					num4 = 50.0;
+				}
+				// Steps the candidate through 1, 2.5, 5, 10, 25, 50, 100 and so on, using x2.5
+				// when num7 is a multiple of 3 and x2 otherwise. It keeps the largest value that
+				// does not exceed num4. The loop is capped at 100 steps.
+				double num6 = 1.0;
+				for (int num7 = 0; num7 < 100; num7++)
+				{
+					double num8 = (num7 % 3 == 0) ? 2.5 : 2.0;
+					double num9 = num8 * num6;
+					if (num9 > num4)
+					{
+						break;
+					}
+					num6 = num9;
+				}
+				// Converts the chosen round length back to pixels. The bar is drawn right-aligned,
+				// 8 pixels in from the right edge and 16 up from the bottom. The label ends 5
+				// pixels left of the bar.
+				int num10 = (int)(num6 / num);
+				float width = num10;
+				RectangleF rectangleF = new RectangleF((float)((double)graphics.VisibleClipBounds.Width - (double)width - 8.0), graphics.VisibleClipBounds.Height - 16f, width, 8f);
+				graphics.FillRectangle(brush, rectangleF);
+				PointF pointF = new PointF((float)((double)graphics.VisibleClipBounds.Width - (double)width - 8.0 - 5.0), (float)((double)graphics.VisibleClipBounds.Height - 16.0 + 4.0));
+				graphics.DrawString(Module1.GetSIText(num6 / 1E+09, 1) + "m", font, brush2, pointF, stringFormat);
+			}
+		}
+	}
+
+	internal unsafe static void WavelengthToRGB(double wl, double* r, double* g, double* b)
+	{
+		if (wl >= 380.0 && wl <= 440.0)
+		{
+			*r = (wl - 440.0) * -1.0 / 60.0;
+			*g = 0.0;
+			*b = 1.0;
+		}
+		else if (wl >= 440.0 && wl <= 490.0)
+		{
+			*r = 0.0;
+			*g = (wl - 440.0) / 50.0;
+			*b = 1.0;
+		}
+		else if (wl >= 490.0 && wl <= 510.0)
+		{
+			*r = 0.0;
+			*g = 1.0;
+			*b = (wl - 510.0) * -1.0 / 20.0;
+		}
+		else if (wl >= 510.0 && wl <= 580.0)
+		{
+			*r = (wl - 510.0) / 70.0;
+			*g = 1.0;
+			*b = 0.0;
+		}
+		else if (wl >= 580.0 && wl <= 645.0)
+		{
+			*r = 1.0;
+			*g = (wl - 645.0) * -1.0 / 65.0;
+			*b = 0.0;
+		}
+		else if (wl >= 645.0 && wl <= 780.0)
+		{
+			*r = 1.0;
+			*g = 0.0;
+			*b = 0.0;
+		}
+		// Dims the colour toward the visible limits. For example, 400 nm gives 0.3+20*0.7/40 =
+		// 0.65, and 740 nm gives 0.65. Outside 380-780 nm the outputs are not assigned before
+		// scaling.
+		double num;
+		if (wl > 700.0)
+		{
+			num = (780.0 - wl) * 0.7 / 80.0 + 0.3;
+		}
+		else if (wl < 420.0)
+		{
+			num = (wl - 380.0) * 0.7 / 40.0 + 0.3;
+		}
+		else
+		{
+			num = 1.0;
+		}
+		*r *= num;
+		*g *= num;
+		*b *= num;
+		*g /= 0.6515;
+		*b /= 0.4688;
+	}
+}
