@@ -48,18 +48,17 @@ internal class Module1
 
 	internal static void AddRecent(string subdir, string item, int maxitems)
 	{
-		// Always uses the "configurations" subkey; subdir is not used.
-		Microsoft.Win32.RegistryKey registry = Module1.GetRegistry("configurations");
+		Microsoft.Win32.RegistryKey registry = Module1.GetRegistry(subdir);
 		string[] valueNames = registry.GetValueNames();
-		// Takes a snapshot of the old values before anything is overwritten. Entries are read in
-		// the order GetValueNames returns them, and at most maxitems are read.
+		// Takes a snapshot of the old values before anything is overwritten. Entries are read by
+		// their slot names "0", "1" and so on, and at most maxitems are read.
 		string[] array = new string[valueNames.GetLength(0) - 1 + 1];
 		int num = 0;
 		if (0 < valueNames.GetLength(0))
 		{
 			while (num < maxitems)
 			{
-				array[num] = (string)registry.GetValue(valueNames[num].ToString());
+				array[num] = (string)registry.GetValue(string.Format("{0}", num));
 				num++;
 				if (num >= valueNames.GetLength(0))
 				{
