@@ -1,3 +1,4 @@
+using System;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
@@ -52,6 +53,18 @@ namespace ImageViewer
       m_g = 255;
       m_b = 255;
       m_enabled = true;
+    }
+    /// <summary>
+    /// The level 0...1 that value v shows at: (v - m_min)/(m_max - m_min), held within 0...1 and
+    /// raised to the power exp(-m_gamma/100), so gamma 0 is linear.
+    /// </summary>
+    public double GetLevel(int v)
+    {
+      double level = (double)(v - m_min)/(m_max - m_min);
+      // Written so that 0/0 (v = m_min = m_max) gives 0 too.
+      if (!(level > 0.0)) level = 0.0;
+      if (level > 1.0) level = 1.0;
+      return Math.Pow(level, Math.Exp(-m_gamma/100.0));
     }
     public int m_min;
     public int m_max;
