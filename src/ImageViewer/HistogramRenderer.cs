@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
@@ -21,6 +22,63 @@ namespace ImageViewer
     public void AddChannel(ImageChannel channel)
     {
       m_channels.Add(channel);
+    }
+    /// <summary>
+    /// Computes the histogram of the enabled channels of data: 256 bins spanning m_valmin to
+    /// m_valmax, a bar per channel and bin in m_bitmap, and m_binmax, the levels of Render's grid.
+    /// </summary>
+    public void SetData(int[,,] data)
+    {
+      int c, bin, maxcount = 0, nc = m_channels.Count;
+      m_valmin = int.MaxValue;
+      m_valmax = int.MinValue;
+      for(c=0;c!=nc;++c)
+      {
+        if (m_channels[c].m_enabled)
+        {
+          m_valmin = Math.Min(m_valmin, ChannelRenderer.GetValues(data, m_channeldim, c).Min());
+          m_valmax = Math.Max(m_valmax, ChannelRenderer.GetValues(data, m_channeldim, c).Max());
+        }
+      }
+      if (m_valmin > m_valmax)
+      {
+        // No channel is enabled.
+        m_valmin = 0;
+        m_valmax = 0;
+      }
+
+      int[,] counts = new int[nc, 256];
+      for(c=0;c!=nc;++c)
+      {
+        if (m_channels[c].m_enabled)
+        {
+          foreach (int v in ChannelRenderer.GetValues(data, m_channeldim, c))
+          {
+            bin = (int)((long)(v - m_valmin)*256/((long)m_valmax - m_valmin + 1));
+            maxcount = Math.Max(maxcount, ++counts[c, bin]);
+          }
+        }
+      }
+      // The smallest level count whose top grid level, 1.5^m_binmax - 1, holds the largest count.
+      for(m_binmax=1;Math.Pow(1.5, m_binmax) - 1 < maxcount;++m_binmax);
+
+      m_bitmap = new Bitmap(256, 100);
+      using (Graphics graphics = Graphics.FromImage(m_bitmap))
+      {
+        for(c=0;c!=nc;++c)
+        {
+          if (m_channels[c].m_enabled)
+          {
+            // Partly transparent, so overlapping channels stay visible.
+            SolidBrush brush = new SolidBrush(Color.FromArgb(128, m_channels[c].m_r, m_channels[c].m_g, m_channels[c].m_b));
+            for(bin=0;bin!=256;++bin)
+            {
+              int h = (int)(m_bitmap.Height*Math.Log(counts[c, bin] + 1)/Math.Log(1.5)/m_binmax);
+              graphics.FillRectangle(brush, bin, m_bitmap.Height - h, 1, h);
+            }
+          }
+        }
+      }
     }
     /// <summary>
     /// Draws nothing until m_bitmap is set. Backdrop and grid go down first, the histogram bitmap
