@@ -142,6 +142,7 @@ namespace ImageViewer
       this.cmdOK.TabIndex = 2;
       this.cmdOK.Text = "OK";
       this.cmdOK.UseVisualStyleBackColor = true;
+      this.cmdOK.Click += new System.EventHandler(this.cmdOK_Click);
       //
       // formImageProperties
       //
@@ -163,6 +164,22 @@ namespace ImageViewer
 
     }
     #endregion
+
+    /// <summary>
+    /// Writes the pixel sizes back, read in the culture they were written in; a text that is not a
+    /// number leaves its axis as it was.
+    /// </summary>
+    private void cmdOK_Click(object sender, System.EventArgs e)
+    {
+      for(int i=0;i!=textPixelSize.GetLength(0);++i)
+      {
+        double size;
+        if (double.TryParse(textPixelSize[i].Text, out size))
+        {
+          properties.m_pixelsize[i] = size;
+        }
+      }
+    }
 
     private ImageProperties properties;
     private TextBox[] textDimName;
