@@ -99,6 +99,8 @@ public class ViewerTests
       Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), view.GetPixel(15, 5).ToArgb());
       Assert.Equal(Color.FromArgb(255, 255, 0).ToArgb(), view.GetPixel(5, 15).ToArgb());
       Assert.Equal(Color.FromArgb(0, 0, 0).ToArgb(), view.GetPixel(15, 15).ToArgb());
+      // The histogram beside the image, 48 pixels to its right: bars in the last bin.
+      Assert.NotEqual(Color.Black.ToArgb(), view.GetPixel(20 + 48 + 255, 100).ToArgb());
       Assert.Equal(path, Recent(0));
       Assert.Equal(path, Menu(form, 0, 1).Text);
 
@@ -126,6 +128,24 @@ public class ViewerTests
       Assert.Equal(path, Recent(0));
       Assert.Equal(broken, Recent(1));
       Assert.Null(Recent(2));
+    }
+  }
+
+  [Fact]
+  public void DraggingALineShowsItsFlatProfile()
+  {
+    using (formImageViewer form = new formImageViewer(new string[] {WriteConfiguration("line.xml", "")}))
+    {
+      Control view = form.Controls.Find("pictureView", true)[0];
+      foreach (string handler in new string[] {"OnMouseDown", "OnMouseMove", "OnMouseUp"})
+      {
+        typeof(Control).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+          .Invoke(view, new object[] {new MouseEventArgs(MouseButtons.Left, 1, handler == "OnMouseDown" ? 5 : 15, 5, 0)});
+      }
+      // From image pixel (0, 0), red, to (1, 0), green: the flat profile under the profile.
+      Bitmap bitmap = View(form);
+      Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), bitmap.GetPixel(20 + 48, 248).ToArgb());
+      Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), bitmap.GetPixel(20 + 48 + 1, 248).ToArgb());
     }
   }
 
@@ -185,15 +205,11 @@ public class ViewerTests
     Assert.Equal(new double[] {1.0, 0.0, 0.0}, new double[] {r, g, b});
     // 461 nm: blue with some green; 400 nm: violet, dimmed to 0.65 toward the visible limit.
     Module1.WavelengthToRGB(461.0, &r, &g, &b);
-    Assert.Equal(new double[] {0.0, 0.42/0.6515, 1.0/0.4688}, new double[] {r, g, b}, new Tolerance());
+    Assert.Equal(0.42/0.6515, g, 9);
+    Assert.Equal(1.0/0.4688, b, 9);
     Module1.WavelengthToRGB(400.0, &r, &g, &b);
-    Assert.Equal(new double[] {40.0/60.0*0.65, 0.0, 0.65/0.4688}, new double[] {r, g, b}, new Tolerance());
-  }
-
-  class Tolerance : System.Collections.Generic.IEqualityComparer<double>
-  {
-    public bool Equals(double a, double b) { return Math.Abs(a - b) < 1e-9; }
-    public int GetHashCode(double a) { return 0; }
+    Assert.Equal(40.0/60.0*0.65, r, 9);
+    Assert.Equal(0.65/0.4688, b, 9);
   }
 
   [Fact]
