@@ -107,12 +107,12 @@ internal class Module1
 
 	internal static float GetXMLSetting(System.Xml.XPath.XPathNavigator nav, string path, float def)
 	{
-		return (float)Convert.ToDouble(Module1.GetXMLSetting(nav, path, string.Format("{0}", def)));
+		return (float)Convert.ToDouble(Module1.GetXMLSetting(nav, path, string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", def)), System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 	internal static int GetXMLSetting(System.Xml.XPath.XPathNavigator nav, string path, int def)
 	{
-		return (int)Convert.ToDouble(Module1.GetXMLSetting(nav, path, string.Format("{0}", def)));
+		return (int)Convert.ToDouble(Module1.GetXMLSetting(nav, path, string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", def)), System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 	internal static string GetSIText(double val, int precision)
