@@ -173,10 +173,10 @@ internal class Module1
 
 	internal static void DrawScaleBar(Graphics graphics, ImageProperties properties)
 	{
-		Brush brush = new SolidBrush(Color.White);
-		Font font = new Font("Arial", 8f);
-		Brush brush2 = new SolidBrush(Color.White);
-		StringFormat stringFormat = new StringFormat();
+		using Brush brush = new SolidBrush(Color.White);
+		using Font font = new Font("Arial", 8f);
+		using Brush brush2 = new SolidBrush(Color.White);
+		using StringFormat stringFormat = new StringFormat();
 		stringFormat.Alignment = StringAlignment.Far;
 		stringFormat.LineAlignment = StringAlignment.Center;
 		double[] pixelZooms = properties.GetPixelZooms();

@@ -88,11 +88,11 @@ namespace ImageViewer
     {
       if (m_bitmap != null)
       {
-        Pen graypen = new Pen(Color.FromArgb(64, Color.White));
-        SolidBrush blackbrush = new SolidBrush(Color.FromArgb(128, Color.Black));
-        Font smallfont =  new Font("Arial", 8f);
-        SolidBrush whitebrush = new SolidBrush(Color.White);
-        StringFormat strformat = new StringFormat();
+        using Pen graypen = new Pen(Color.FromArgb(64, Color.White));
+        using SolidBrush blackbrush = new SolidBrush(Color.FromArgb(128, Color.Black));
+        using Font smallfont =  new Font("Arial", 8f);
+        using SolidBrush whitebrush = new SolidBrush(Color.White);
+        using StringFormat strformat = new StringFormat();
         strformat.Alignment = StringAlignment.Far;
         strformat.LineAlignment = StringAlignment.Center;
 

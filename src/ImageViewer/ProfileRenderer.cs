@@ -99,14 +99,16 @@ namespace ImageViewer
     {
       if (m_bitmap != null)
       {
-        Font smallfont =  new Font("Arial", 8f);
-        SolidBrush whitebrush = new SolidBrush(Color.White);
-        StringFormat strformat = new StringFormat();
+        using Pen graypen = new Pen(Color.FromArgb(64, Color.White));
+        using SolidBrush blackbrush = new SolidBrush(Color.FromArgb(128, Color.Black));
+        using Font smallfont =  new Font("Arial", 8f);
+        using SolidBrush whitebrush = new SolidBrush(Color.White);
+        using StringFormat strformat = new StringFormat();
         strformat.Alignment = StringAlignment.Far;
         strformat.LineAlignment = StringAlignment.Center;
 
-        graphics.DrawRectangle(new Pen(Color.FromArgb(64, Color.White)), left, top, m_bitmap.Width, m_bitmap.Height);
-        graphics.FillRectangle(new SolidBrush(Color.FromArgb(128, Color.Black)), left, top, m_bitmap.Width, m_bitmap.Height);
+        graphics.DrawRectangle(graypen, left, top, m_bitmap.Width, m_bitmap.Height);
+        graphics.FillRectangle(blackbrush, left, top, m_bitmap.Width, m_bitmap.Height);
         graphics.DrawImage(m_bitmap, left, top);
         graphics.DrawString(string.Format("{0}", m_valmax), smallfont, whitebrush, left, top, strformat);
         graphics.DrawString(string.Format("{0}", m_valmin), smallfont, whitebrush, left, top + m_height, strformat);
