@@ -30,6 +30,7 @@ internal class Module1
 		{
 			registryKey2 = registryKey.CreateSubKey("ndView");
 		}
+		registryKey.Close();
 		if (subdir != null)
 		{
 			Microsoft.Win32.RegistryKey registryKey3 = registryKey2.OpenSubKey(subdir, true);
@@ -37,6 +38,7 @@ internal class Module1
 			{
 				registryKey3 = registryKey2.CreateSubKey(subdir);
 			}
+			registryKey2.Close();
 			result = registryKey3;
 		}
 		else
@@ -88,6 +90,7 @@ internal class Module1
 				}
 			}
 		}
+		registry.Close();
 	}
 
 	internal static string GetXMLSetting(System.Xml.XPath.XPathNavigator nav, string path, string def)

@@ -204,6 +204,7 @@ namespace ImageViewer
       {
         menuFile.DropDownItems.Insert(i + 1, new ToolStripMenuItem(recent, null, new System.EventHandler(this.menuRecent_Click)));
       }
+      registry.Close();
     }
 
     /// <summary>
