@@ -1,5 +1,3 @@
-#nullable disable
-
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -23,29 +21,24 @@ internal class Module1
 	/// </summary>
 	internal static RegistryKey GetRegistry(string subdir)
 	{
-		Microsoft.Win32.RegistryKey registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software", true);
-		Microsoft.Win32.RegistryKey registryKey2 = registryKey.OpenSubKey("ndView", true);
-		Microsoft.Win32.RegistryKey result;
-		if (registryKey2 == null)
+		RegistryKey software = Registry.LocalMachine.OpenSubKey("Software", true);
+		RegistryKey ndview = software.OpenSubKey("ndView", true);
+		if (ndview == null)
 		{
-			registryKey2 = registryKey.CreateSubKey("ndView");
+			ndview = software.CreateSubKey("ndView");
 		}
-		registryKey.Close();
+		software.Close();
 		if (subdir != null)
 		{
-			Microsoft.Win32.RegistryKey registryKey3 = registryKey2.OpenSubKey(subdir, true);
-			if (registryKey3 == null)
+			RegistryKey subkey = ndview.OpenSubKey(subdir, true);
+			if (subkey == null)
 			{
-				registryKey3 = registryKey2.CreateSubKey(subdir);
+				subkey = ndview.CreateSubKey(subdir);
 			}
-			registryKey2.Close();
-			result = registryKey3;
+			ndview.Close();
+			return subkey;
 		}
-		else
-		{
-			result = registryKey2;
-		}
-		return result;
+		return ndview;
 	}
 
 	internal static void AddRecent(string subdir, string item, int maxitems)
