@@ -43,19 +43,19 @@ internal class Module1
 
 	internal static void AddRecent(string subdir, string item, int maxitems)
 	{
-		Microsoft.Win32.RegistryKey registry = Module1.GetRegistry(subdir);
+		RegistryKey registry = GetRegistry(subdir);
 		string[] valueNames = registry.GetValueNames();
 		// Takes a snapshot of the old values before anything is overwritten. Entries are read by
 		// their slot names "0", "1" and so on, and at most maxitems are read.
-		string[] array = new string[valueNames.GetLength(0) - 1 + 1];
-		int num = 0;
+		string[] oldvalues = new string[valueNames.GetLength(0)];
+		int i = 0;
 		if (0 < valueNames.GetLength(0))
 		{
-			while (num < maxitems)
+			while (i < maxitems)
 			{
-				array[num] = (string)registry.GetValue(string.Format("{0}", num));
-				num++;
-				if (num >= valueNames.GetLength(0))
+				oldvalues[i] = (string)registry.GetValue(string.Format("{0}", i));
+				i++;
+				if (i >= valueNames.GetLength(0))
 				{
 					break;
 				}
@@ -65,19 +65,19 @@ internal class Module1
 		// so on, skipping any equal to item, so nothing is duplicated. Slots beyond the new count
 		// are not removed.
 		registry.SetValue("0", item);
-		int num2 = 0;
-		int num3 = 1;
-		if (0 < array.GetLength(0))
+		int old = 0;
+		int slot = 1;
+		if (0 < oldvalues.GetLength(0))
 		{
-			while (num3 < maxitems)
+			while (slot < maxitems)
 			{
-				if (array[num2] != item)
+				if (oldvalues[old] != item)
 				{
-					registry.SetValue(string.Format("{0}", num3), array[num2]);
-					num3++;
+					registry.SetValue(string.Format("{0}", slot), oldvalues[old]);
+					slot++;
 				}
-				num2++;
-				if (num2 >= array.GetLength(0))
+				old++;
+				if (old >= oldvalues.GetLength(0))
 				{
 					break;
 				}
