@@ -113,58 +113,49 @@ internal class Module1
 
 	internal static string GetSIText(double val, int precision)
 	{
-		string text2;
+		string text;
 		// Values below 1e-9 are still shown in n, with the default two decimals instead of
 		// precision.
 		if (val < 1.0 / Math.Pow(10, 9))
 		{
-			string text = string.Format("{0:F} n", val / (1.0 / Math.Pow(10, 9)));
-			text2 = text;
+			text = string.Format("{0:F} n", val / (1.0 / Math.Pow(10, 9)));
 		}
 		else if (val < 1.0 / Math.Pow(10, 6))
 		{
-			string text3 = string.Format("{0:F" + precision + "} n", val / (1.0 / Math.Pow(10, 9)));
-			text2 = text3;
+			text = string.Format("{0:F" + precision + "} n", val / (1.0 / Math.Pow(10, 9)));
 		}
 		else if (val < 1.0 / Math.Pow(10, 3))
 		{
-			string text4 = string.Format("{0:F" + precision + "} u", val / (1.0 / Math.Pow(10, 6)));
-			text2 = text4;
+			text = string.Format("{0:F" + precision + "} u", val / (1.0 / Math.Pow(10, 6)));
 		}
 		else if (val < Math.Pow(10, 0))
 		{
-			string text5 = string.Format("{0:F" + precision + "} m", val / (1.0 / Math.Pow(10, 3)));
-			text2 = text5;
+			text = string.Format("{0:F" + precision + "} m", val / (1.0 / Math.Pow(10, 3)));
 		}
 		else if (val < Math.Pow(10, 3))
 		{
-			string text6 = string.Format("{0:F" + precision + "} ", val);
-			text2 = text6;
+			text = string.Format("{0:F" + precision + "} ", val);
 		}
 		else if (val < Math.Pow(10, 6))
 		{
-			string text7 = string.Format("{0:F" + precision + "} k", val / Math.Pow(10, 3));
-			text2 = text7;
+			text = string.Format("{0:F" + precision + "} k", val / Math.Pow(10, 3));
 		}
 		else if (val < Math.Pow(10, 9))
 		{
-			string text8 = string.Format("{0:F" + precision + "} M", val / Math.Pow(10, 6));
-			text2 = text8;
+			text = string.Format("{0:F" + precision + "} M", val / Math.Pow(10, 6));
 		}
 		else
 		{
-			string text9 = string.Format("{0:F" + precision + "} G", val / Math.Pow(10, 9));
-			text2 = text9;
+			text = string.Format("{0:F" + precision + "} G", val / Math.Pow(10, 9));
 		}
-		string text10 = text2;
 		// Strips a trailing all-zero fraction: with precision 1, "2.0 u" becomes "2 u", while "2.5
 		// u" is kept. The check skips the last two characters, which are the space and the prefix
 		// letter.
-		if (text10.Substring(0, text10.Length - 2).EndsWith(".".PadRight(precision + 1, '0')))
+		if (text.Substring(0, text.Length - 2).EndsWith(".".PadRight(precision + 1, '0')))
 		{
-			text10 = text10.Substring(0, text10.Length - 3 - precision) + text10.Substring(text10.Length - 2);
+			text = text.Substring(0, text.Length - 3 - precision) + text.Substring(text.Length - 2);
 		}
-		return text10;
+		return text;
 	}
 
 	internal static void DrawScaleBar(Graphics graphics, ImageProperties properties)
