@@ -160,82 +160,71 @@ internal class Module1
 
 	internal static void DrawScaleBar(Graphics graphics, ImageProperties properties)
 	{
-		using Brush brush = new SolidBrush(Color.White);
+		using Brush barbrush = new SolidBrush(Color.White);
 		using Font font = new Font("Arial", 8f);
-		using Brush brush2 = new SolidBrush(Color.White);
+		using Brush textbrush = new SolidBrush(Color.White);
 		using StringFormat stringFormat = new StringFormat();
 		stringFormat.Alignment = StringAlignment.Far;
 		stringFormat.LineAlignment = StringAlignment.Center;
 		double[] pixelZooms = properties.GetPixelZooms();
-		double num = 0.0;
-		int num2 = 0;
+		double nmperpixel = 0.0;
+		int axis = 0;
 		if (0 != pixelZooms.GetLength(0))
 		{
-			// Uses the first axis whose pixel size divided by its zoom is non-zero. num is then in
-			// nanometres per screen pixel, because the label divides by 1E+09 to get metres.
-			while (num == 0.0)
+			// Uses the first axis whose pixel size divided by its zoom is non-zero. It is in nanometres
+			// per screen pixel, because the label divides by 1E+09 to get metres.
+			while (nmperpixel == 0.0)
 			{
-				num = properties.m_pixelsize[num2] / pixelZooms[num2];
-				num2++;
-				if (num2 == pixelZooms.GetLength(0))
+				nmperpixel = properties.m_pixelsize[axis] / pixelZooms[axis];
+				axis++;
+				if (axis == pixelZooms.GetLength(0))
 				{
 					break;
 				}
 			}
-			if (num > 0.0)
+			if (nmperpixel > 0.0)
 			{
-				float num3;
+				float maxwidth;
 				if (graphics.VisibleClipBounds.Width * 0.25 < 200.0)
 				{
-					num3 = (float)(graphics.VisibleClipBounds.Width * 0.25);
+					maxwidth = (float)(graphics.VisibleClipBounds.Width * 0.25);
 				}
 				else
 				{
-					num3 = 200f;
+					maxwidth = 200f;
 				}
-				double num4;
+				double target;
 				// Aims for a bar about a quarter of the view width, at most 200 pixels. The target
-				// length is never below 50 in num's units.
-				if ((double)num3 * num > 50.0)
+				// length is never below 50 nm.
+				if (maxwidth * nmperpixel > 50.0)
 				{
-					float num5;
-					if (graphics.VisibleClipBounds.Width * 0.25 < 200.0)
-					{
-						num5 = (float)(graphics.VisibleClipBounds.Width * 0.25);
-					}
-					else
-					{
-						num5 = 200f;
-					}
-					num4 = num5 * num;
+					target = maxwidth * nmperpixel;
 				}
 				else
 				{
-					num4 = 50.0;
+					target = 50.0;
 				}
 				// Steps the candidate through 1, 2.5, 5, 10, 25, 50, 100 and so on, using x2.5
-				// when num7 is a multiple of 3 and x2 otherwise. It keeps the largest value that
-				// does not exceed num4. The loop is capped at 100 steps.
-				double num6 = 1.0;
-				for (int num7 = 0; num7 < 100; num7++)
+				// when step is a multiple of 3 and x2 otherwise. It keeps the largest value that
+				// does not exceed target. The loop is capped at 100 steps.
+				double length = 1.0;
+				for (int step = 0; step < 100; step++)
 				{
-					double num8 = (num7 % 3 == 0) ? 2.5 : 2.0;
-					double num9 = num8 * num6;
-					if (num9 > num4)
+					double next = ((step % 3 == 0) ? 2.5 : 2.0) * length;
+					if (next > target)
 					{
 						break;
 					}
-					num6 = num9;
+					length = next;
 				}
 				// Converts the chosen round length back to pixels. The bar is drawn right-aligned,
 				// 8 pixels in from the right edge and 16 up from the bottom. The label ends 5
 				// pixels left of the bar.
-				int num10 = (int)(num6 / num);
-				float width = num10;
-				RectangleF rectangleF = new RectangleF((float)((double)graphics.VisibleClipBounds.Width - (double)width - 8.0), graphics.VisibleClipBounds.Height - 16f, width, 8f);
-				graphics.FillRectangle(brush, rectangleF);
-				PointF pointF = new PointF((float)((double)graphics.VisibleClipBounds.Width - (double)width - 8.0 - 5.0), (float)((double)graphics.VisibleClipBounds.Height - 16.0 + 4.0));
-				graphics.DrawString(Module1.GetSIText(num6 / 1E+09, 1) + "m", font, brush2, pointF, stringFormat);
+				float width = (int)(length / nmperpixel);
+				RectangleF rectangleF = new RectangleF(graphics.VisibleClipBounds.Width - width - 8f, graphics.VisibleClipBounds.Height - 16f, width, 8f);
+				graphics.FillRectangle(barbrush, rectangleF);
+				PointF pointF = new PointF(graphics.VisibleClipBounds.Width - width - 8f - 5f, graphics.VisibleClipBounds.Height - 16f + 4f);
+				graphics.DrawString(GetSIText(length / 1E+09, 1) + "m", font, textbrush, pointF, stringFormat);
 			}
 		}
 	}
