@@ -270,22 +270,22 @@ internal class Module1
 		// Dims the colour toward the visible limits. For example, 400 nm gives 0.3+20*0.7/40 =
 		// 0.65, and 740 nm gives 0.65. Outside 380-780 nm the outputs are not assigned before
 		// scaling.
-		double num;
+		double factor;
 		if (wl > 700.0)
 		{
-			num = (780.0 - wl) * 0.7 / 80.0 + 0.3;
+			factor = (780.0 - wl) * 0.7 / 80.0 + 0.3;
 		}
 		else if (wl < 420.0)
 		{
-			num = (wl - 380.0) * 0.7 / 40.0 + 0.3;
+			factor = (wl - 380.0) * 0.7 / 40.0 + 0.3;
 		}
 		else
 		{
-			num = 1.0;
+			factor = 1.0;
 		}
-		*r *= num;
-		*g *= num;
-		*b *= num;
+		*r *= factor;
+		*g *= factor;
+		*b *= factor;
 		*g /= 0.6515;
 		*b /= 0.4688;
 	}
