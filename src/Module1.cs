@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
+using System.Xml.XPath;
 using Microsoft.Win32;
 using ImageViewer;
 
@@ -86,9 +88,9 @@ internal class Module1
 		registry.Close();
 	}
 
-	internal static string GetXMLSetting(System.Xml.XPath.XPathNavigator nav, string path, string def)
+	internal static string GetXMLSetting(XPathNavigator nav, string path, string def)
 	{
-		System.Xml.XPath.XPathNodeIterator xPathNodeIterator = nav.Select(path);
+		XPathNodeIterator xPathNodeIterator = nav.Select(path);
 		switch (xPathNodeIterator.Count)
 		{
 		case 0:
@@ -101,14 +103,14 @@ internal class Module1
 		throw new Exception(string.Format("Multiple instances of '{0}' not expected", path));
 	}
 
-	internal static float GetXMLSetting(System.Xml.XPath.XPathNavigator nav, string path, float def)
+	internal static float GetXMLSetting(XPathNavigator nav, string path, float def)
 	{
-		return (float)Convert.ToDouble(Module1.GetXMLSetting(nav, path, string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", def)), System.Globalization.CultureInfo.InvariantCulture);
+		return (float)Convert.ToDouble(GetXMLSetting(nav, path, string.Format(CultureInfo.InvariantCulture, "{0}", def)), CultureInfo.InvariantCulture);
 	}
 
-	internal static int GetXMLSetting(System.Xml.XPath.XPathNavigator nav, string path, int def)
+	internal static int GetXMLSetting(XPathNavigator nav, string path, int def)
 	{
-		return (int)Convert.ToDouble(Module1.GetXMLSetting(nav, path, string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", def)), System.Globalization.CultureInfo.InvariantCulture);
+		return (int)Convert.ToDouble(GetXMLSetting(nav, path, string.Format(CultureInfo.InvariantCulture, "{0}", def)), CultureInfo.InvariantCulture);
 	}
 
 	internal static string GetSIText(double val, int precision)
